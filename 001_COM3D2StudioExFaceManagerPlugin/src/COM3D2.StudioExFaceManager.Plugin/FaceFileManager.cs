@@ -102,20 +102,20 @@ namespace COM3D2.StudioExFaceManager.Plugin
         protected string GetMaidFaceFilePath(string namePrimary, string nameSecondary)
         {
             string pszFileName = String.Format("Face_{0}_{1}_{2}.face.png", namePrimary, nameSecondary, DateTime.Now.ToString("yyyyMMddHHmmss"));
-            string pszFilePath = GetMaidFaceFolderPatah() + "\\" + pszFileName;
+            string pszFilePath = Path.Combine(GetMaidFaceFolderPatah(), pszFileName);
 
             return pszFilePath;
         }
 
         protected string GetMaidFaceFolderPatah()
         {
-            string pszSaveFileFolder = "PhotoModeData\\MyFace(StduioEx)";
+            string pszSaveFileFolder = Path.Combine("PhotoModeData", "MyFace(StduioEx)");
             string pstrDllPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string pszDllFolder = Path.GetDirectoryName(pstrDllPath);
             string pszPluginFolder = Path.GetDirectoryName(pszDllFolder);
             string pszManagedFolder = Path.GetDirectoryName(pszPluginFolder);
 
-            string pszMaidThumbnailPath = pszManagedFolder + "\\" + pszSaveFileFolder;
+            string pszMaidThumbnailPath = Path.Combine(pszManagedFolder, pszSaveFileFolder);
 
             return pszMaidThumbnailPath;
         }

@@ -135,7 +135,7 @@ namespace COM3D2.PresetLabeler.Managed
             string rootdir = System.IO.Path.GetDirectoryName( plugininmodules );
 
             // 実行ファイルディレクトリ + Config + configfilename、デバッグ用のパスが指定された場合はそちらを読み込む
-            string targetpath = rootdir + @"\" + pluginDirName + @"\" + configFileName;
+            string targetpath = System.IO.Path.Combine( rootdir, pluginDirName, configFileName );
             if ( debugpath != string.Empty ) { targetpath = debugpath; }
 
             // コンフィグインスタンスを生成する

@@ -419,7 +419,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             string filename = "StudioExFaceManager.xml";
             var loc = System.Reflection.Assembly.GetExecutingAssembly().Location;
             var d   = System.IO.Path.GetDirectoryName(loc);
-            string fullpath = d + "\\" + path + "\\" + filename;
+            string fullpath = Path.Combine(d, path, filename);
             return fullpath;
         }
 
