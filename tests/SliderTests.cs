@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Xunit;
 using Example;
 using static Tests.Studio;
@@ -8,12 +7,6 @@ namespace Tests
 {
     public class SliderTests
     {
-        static float FaceSlider(StudioHost host, string name)
-        {
-            WindowPartsInputSliderSet[] sets = (WindowPartsInputSliderSet[])typeof(WindowPartsFaceMorph).GetField("propValInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.hFaceWindow.FaceMorphInput);
-            return sets.SelectMany(s => s.SliderAndInput).First(s => s.Name == name).Object.value;
-        }
-
         [Fact]
         public void EyeSlidersMoveTheFaceWindowAndTheMaidsBlendValues()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Example;
 using COM3D2.StudioExFaceManager.Plugin;
 
@@ -41,7 +42,14 @@ namespace Tests
             return writer.ToString();
         }
 
-        // 選択中メイドのシェイプキーの値
+        // FaceWindow の標準スライダーの値
+        public static float FaceSlider(StudioHost host, string name)
+        {
+            WindowPartsInputSliderSet[] sets = (WindowPartsInputSliderSet[])typeof(WindowPartsFaceMorph).GetField("propValInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.hFaceWindow.FaceMorphInput);
+            return sets.SelectMany(s => s.SliderAndInput).First(s => s.Name == name).Object.value;
+        }
+
+        // メイドのシェイプキーの値
         public static float Blend(Maid maid, string key)
         {
             return maid.body0.Face.morph.dicBlendSet["通常"][(int)maid.body0.Face.morph.hash[key]];
