@@ -1965,6 +1965,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
 			bool flgFlushProp = false;
 			HighlightState hState = hDicHighlightState[hMaid.status.guid];
+			hState.hRefMaid = hMaid;
 
 			if (flg1)
 			{
