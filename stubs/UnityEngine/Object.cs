@@ -150,8 +150,6 @@ namespace UnityEngine
             set { localPosition = parent == null ? value : parent.InverseTransformPoint(value); }
         }
 
-        public int childCount { get { return hChildren.Count; } }
-
         public Vector3 TransformPoint(Vector3 point)
         {
             return position + rotation * Vector3.Scale(LossyScale(), point);
