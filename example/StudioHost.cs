@@ -71,6 +71,8 @@ namespace Example
 
             maid.SetProp(MPN.eye_hi, "_i_skinhi001.menu", 0, false, false);
             maid.SetProp(MPN.eye_hi_r, "_i_skinhi001_r.menu", 0, false, false);
+            maid.body0.boEyeToCam = hFaceWindow.CheckBoxEyeToCamera.check;
+            maid.body0.boChkEye = true;
 
             int slot = chara.MaidSlots.IndexOf(null);
             if (slot < 0) chara.MaidSlots.Add(maid); else chara.MaidSlots[slot] = maid;

@@ -91,7 +91,7 @@ namespace Tests
         [InlineData("独立", 10f, 0f)]
         public void EachEyeModeTurnsTheEyesFromTheStartingPose(string mode, float left, float right)
         {
-            StudioHost host = Open("click 効果", "frame", "click 頭部ロック", "frame", "click " + mode, "frame");
+            StudioHost host = Open("click 効果", "frame", "click 視線追従", "click 頭部ロック", "frame", "click " + mode, "frame");
             Maid alice = host.SelectedMaid;
             alice.body0.trsEyeL.localRotation = Quaternion.Euler(0f, 10f, 0f);
             Run(host, "frame");
@@ -100,9 +100,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AutomaticModeTurnsTheEyesToTheLookTargetWhileEyeFollowIsTicked()
+        {
+            StudioHost host = Open("click 効果", "frame", "click 頭部ロック", "frame", "click 頭", "frame", "rotate Head 0 30 0", "frame 3");
+            Maid alice = host.SelectedMaid;
+            float turned = Y(alice.body0.trsEyeL);
+            Assert.InRange(turned, 300f, 359f);
+            Assert.InRange(Y(alice.body0.trsEyeR), 1f, 60f);
+            Run(host, "click 視線追従", "frame", "frame 20");
+            Assert.False(alice.body0.boEyeToCam);
+            Assert.InRange(Y(alice.body0.trsEyeL), turned + 1f, 359f);
+        }
+
+        [Fact]
         public void AutomaticModeTurnsTheEyesByTheYorime()
         {
-            StudioHost host = Open("click 効果", "frame", "click 頭部ロック", "frame");
+            StudioHost host = Open("click 効果", "frame", "click 視線追従", "click 頭部ロック", "frame");
             host.SelectedMaid.body0.m_editYorime = 5f;
             Run(host, "frame");
             Assert.Equal(5f, Y(host.SelectedMaid.body0.trsEyeL));

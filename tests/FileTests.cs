@@ -60,7 +60,7 @@ namespace Tests
             Run(host, "click [image:66x100]", "frame");
             Assert.Equal(0.5f, Blend(alice, "hitomis"));
             Assert.Equal(0.5f, Blend(alice, "mod_a"));
-            Assert.Equal(0.5f, FaceSlider(host, "eyeclose"));
+            Assert.Equal(0.5f, Blend(alice, "eyeclose"));
             Assert.True(alice.body0.boLockHeadAndEye);
             Assert.Equal("_i_skinhi002.menu", alice.GetProp(MPN.eye_hi).strFileName);
 

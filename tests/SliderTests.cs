@@ -14,7 +14,7 @@ namespace Tests
             string output = Run(host, "slider 1 0.5", "slider 7 0.25", "frame");
             Assert.Contains("  Label ★両目を閉じる\n  Label 0\n  Slider #1 = 0.5", output.Replace("\r", ""));
             Assert.Contains("  Label ☆瞳を小さく\n  Label 0\n  Slider #7 = 0.25", output.Replace("\r", ""));
-            Assert.Equal(0.5f, FaceSlider(host, "eyeclose"));
+            Assert.Equal(0.5f, Blend(host.SelectedMaid, "eyeclose"));
             Assert.Equal(0.25f, Blend(host.SelectedMaid, "hitomis"));
             Assert.Contains("  Label ☆瞳を小さく\n  Label 0.25", Run(host, "frame").Replace("\r", ""));
         }
@@ -47,10 +47,10 @@ namespace Tests
             Maid beth = host.SelectedMaid;
             Run(host, "click P", "frame");
             Assert.Equal(0.25f, Blend(beth, "hitomis"));
-            Assert.Equal(0.5f, FaceSlider(host, "eyeclose"));
+            Assert.Equal(0.5f, Blend(beth, "eyeclose"));
             Run(host, "click R", "frame");
             Assert.Equal(0f, Blend(beth, "hitomis"));
-            Assert.Equal(0f, FaceSlider(host, "eyeclose"));
+            Assert.Equal(0f, Blend(beth, "eyeclose"));
 
             Run(host, "click ◀", "click Mod", "frame", "slider 1 0.5", "frame", "click C", "frame", "click R", "frame");
             Assert.Equal(0f, Blend(host.SelectedMaid, "mod_a"));

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using Example;
 using COM3D2.StudioExFaceManager.Plugin;
 
@@ -40,13 +38,6 @@ namespace Tests
             }
             Xunit.Assert.DoesNotContain("[Exception]", writer.ToString());
             return writer.ToString();
-        }
-
-        // FaceWindow の標準スライダーの値
-        public static float FaceSlider(StudioHost host, string name)
-        {
-            WindowPartsInputSliderSet[] sets = (WindowPartsInputSliderSet[])typeof(WindowPartsFaceMorph).GetField("propValInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.hFaceWindow.FaceMorphInput);
-            return sets.SelectMany(s => s.SliderAndInput).First(s => s.Name == name).Object.value;
         }
 
         // メイドのシェイプキーの値

@@ -1,7 +1,8 @@
 // Stand-in for the game COM3D2's photo-mode windows (Assembly-CSharp): PlacementWindow,
 // PhotoWindowManager, PoseEditWindow, IKManager with its gizmos, FaceWindow with its face-morph
-// sliders and effect check boxes, and PhotoFaceData. Nothing is drawn: the state is kept, and a
-// check box that the game would apply to the face prints one line.
+// sliders and effect check boxes, and PhotoFaceData. Nothing is drawn: the state is kept, the
+// face-morph sliders are the selected maid's blend values, and a check box that the game would
+// apply to the face prints one line (視線追従 also sets the maid's boEyeToCam).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -138,10 +139,19 @@ public class PhotoFaceData
     public static PhotoFaceData Get(long id) { return data_list.Find(d => d.id == id); }
 }
 
+// 表情スライダー（face_window がある時）は、選択メイドの同じ名前のブレンド値を読み書きする
 public class SliderAndInputValue
 {
-    public float value;
+    internal FaceWindow face_window;
+    internal string morph_name;
+    protected float value_;
     public float ResetNum;
+
+    public float value
+    {
+        get { int index = 0; float[] values = face_window == null ? null : face_window.GetSelectMaidBlendValues(morph_name, out index); return values == null ? value_ : values[index]; }
+        set { int index = 0; float[] values = face_window == null ? null : face_window.GetSelectMaidBlendValues(morph_name, out index); if (values == null) value_ = value; else values[index] = value; }
+    }
 }
 
 public class WindowPartsInputSliderSet
@@ -165,7 +175,18 @@ public class WindowPartsFaceMorph
     protected WindowPartsInputSliderSet[] propValInput;
     protected Dictionary<string, Dictionary<string, float[]>> backupBlendSets = new Dictionary<string, Dictionary<string, float[]>>();
 
-    public WindowPartsFaceMorph(WindowPartsInputSliderSet[] sliders) { propValInput = sliders; }
+    public WindowPartsFaceMorph(FaceWindow window, WindowPartsInputSliderSet[] sliders)
+    {
+        propValInput = sliders;
+        foreach (WindowPartsInputSliderSet set in sliders)
+        {
+            foreach (WindowPartsInputSliderSet.SliderAndInputSet slider in set.SliderAndInput)
+            {
+                slider.Object.face_window = window;
+                slider.Object.morph_name = slider.Name;
+            }
+        }
+    }
 
     // 配置された時のブレンド値を控える
     internal void Backup(Maid maid)
@@ -178,12 +199,7 @@ public class WindowPartsFaceMorph
 
 public class FaceWindow : MonoBehaviour
 {
-    public WindowPartsFaceMorph FaceMorphInput = new WindowPartsFaceMorph(new WindowPartsInputSliderSet[]
-    {
-        new WindowPartsInputSliderSet("eyeclose", "eyebig", "eyeclose2", "eyeclose3", "eyeclose5", "eyeclose6"),
-        new WindowPartsInputSliderSet("mayuha", "mayuup", "mayuv", "mayuvhalf", "mayuw"),
-        new WindowPartsInputSliderSet("moutha", "mouthc", "mouthdw", "mouthhe", "mouthi", "mouths", "mouthup", "mouthuphalf"),
-    });
+    public WindowPartsFaceMorph FaceMorphInput;
     public WFCheckBox CheckOpenMouse = new WFCheckBox("口を開ける", false);
     public WFCheckBox CheckBoxEyeToCamera = new WFCheckBox("視線追従", true);
     public WFCheckBox CheckBoxFaceToCamera = new WFCheckBox("カメラへ顔を向ける", true);
@@ -194,6 +210,12 @@ public class FaceWindow : MonoBehaviour
 
     public FaceWindow()
     {
+        FaceMorphInput = new WindowPartsFaceMorph(this, new WindowPartsInputSliderSet[]
+        {
+            new WindowPartsInputSliderSet("eyeclose", "eyebig", "eyeclose2", "eyeclose3", "eyeclose5", "eyeclose6"),
+            new WindowPartsInputSliderSet("mayuha", "mayuup", "mayuv", "mayuvhalf", "mayuw"),
+            new WindowPartsInputSliderSet("moutha", "mouthc", "mouthdw", "mouthhe", "mouthi", "mouths", "mouthup", "mouthuphalf"),
+        });
         foreach (string key in new string[] { "頬染め1", "頬染め2", "頬染め3", "赤面", "涙1", "涙2", "涙3", "涙(玉)", "涎", "ショック" })
         {
             add_option_dic_.Add(key, new WFCheckBox(key, false));
@@ -218,8 +240,27 @@ public class FaceWindow : MonoBehaviour
         Console.WriteLine("[FaceWindow] OnClickCheckBoxAddOption {0} = {1}", check_box.name, check_box.check);
     }
 
+    // 視線追従は選択メイドの boEyeToCam を切り替える
     public void OnClickCheckBox(WFCheckBox check_box)
     {
         Console.WriteLine("[FaceWindow] OnClickCheckBox {0} = {1}", check_box.name, check_box.check);
+        if (check_box == CheckBoxEyeToCamera && SelectMaid() != null) SelectMaid().body0.boEyeToCam = check_box.check;
+    }
+
+    private Maid SelectMaid()
+    {
+        GameObject placement = GameObject.Find("PlacementWindow");
+        return placement == null ? null : placement.GetComponent<PlacementWindow>().mgr.select_maid;
+    }
+
+    // 選択メイドの表情プリセットのブレンド値と、その中の name の位置（メイドがいないかキーが無ければ null）
+    internal float[] GetSelectMaidBlendValues(string name, out int index)
+    {
+        Maid maid = SelectMaid();
+        Dictionary<string, string> data = maid == null ? null : GetMaidStoreData(maid);
+        float[] values = null;
+        index = data != null && maid.body0.Face.morph.hash.ContainsKey(name) ? (int)maid.body0.Face.morph.hash[name] : -1;
+        if (index < 0 || !maid.body0.Face.morph.dicBlendSet.TryGetValue(PhotoFaceData.Get(long.Parse(data["id"])).setting_name, out values)) return null;
+        return values;
     }
 }
