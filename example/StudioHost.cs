@@ -197,8 +197,6 @@ namespace Example
             float[] values = morph.dicBlendSet[PhotoFaceData.Get(10).setting_name];
             Console.WriteLine("maid {0} ({1})", maid.status.lastName, maid.status.guid);
             Console.WriteLine("  shape keys: " + string.Join(" ", morph.hash.Keys.Cast<string>().OrderBy(k => (int)morph.hash[k]).Select(k => k + "=" + values[(int)morph.hash[k]].ToString("G5"))));
-            WindowPartsInputSliderSet[] sets = (WindowPartsInputSliderSet[])typeof(WindowPartsFaceMorph).GetField("propValInput", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hFaceWindow.FaceMorphInput);
-            Console.WriteLine("  face window sliders: " + string.Join(" ", sets.SelectMany(s => s.SliderAndInput).Select(s => s.Name + "=" + s.Object.value.ToString("G5"))));
             Console.WriteLine("  head {0} eyeL {1} eyeR {2}", maid.body0.trsHead.localRotation.eulerAngles, maid.body0.trsEyeL.localRotation.eulerAngles, maid.body0.trsEyeR.localRotation.eulerAngles);
             Console.WriteLine("  eye scale L {0} R {1}", maid.body0.trsEyeL.localScale, maid.body0.trsEyeR.localScale);
             Console.WriteLine("  boLockHeadAndEye={0} MabatakiUpdateStop={1} eye_hi={2} eye_hi_r={3}", maid.body0.boLockHeadAndEye, maid.MabatakiUpdateStop, maid.GetProp(MPN.eye_hi).strFileName, maid.GetProp(MPN.eye_hi_r).strFileName);
