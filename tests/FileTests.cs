@@ -23,7 +23,7 @@ namespace Tests
         {
             ClearFaces();
             StudioHost host = Open("click 目設定", "frame", "slider 7 0.25", "frame", "click ファイル", "frame");
-            Run(host, "text 1 smile", "text 2 wink", "click 表情設定ファイル保存", "frame");
+            Run(host, "text 1 smile", "frame", "text 2 wink", "click 表情設定ファイル保存", "frame");
             string file = Directory.GetFiles(FaceDir).Single();
             Assert.Matches(@"Face_smile_wink_\d{14}\.face\.png$", file);
 
@@ -106,6 +106,7 @@ namespace Tests
             q.SetCompressedBase64(Sample().GetCompressedBase64());
             Assert.Equal(Sample().GetBinary(), q.GetBinary());
             Assert.Equal(Sample().GetBinary(), new FaceParameters(Sample().GetBinary()).GetBinary());
+            Assert.Equal(Sample().GetBinary(), new FaceParameters(Sample().GetCompressedBase64()).GetBinary());
             byte[] bytes = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
             Assert.Equal(bytes, CompressedBase64.Decode(CompressedBase64.Encode(bytes)));
         }

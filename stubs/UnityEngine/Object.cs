@@ -17,6 +17,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
+            if (obj == null) return;
             GameObject go = obj as GameObject;
             if (go != null)
             {

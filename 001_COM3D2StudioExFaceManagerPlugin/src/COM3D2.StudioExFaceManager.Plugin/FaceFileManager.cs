@@ -206,6 +206,14 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         public void CloseFaceFileFolder()
         {
+            foreach(List<FaceConfigFileInfo> hList in hDicLoadFiles.Values)
+            {
+                foreach(FaceConfigFileInfo hInfo in hList)
+                {
+                    UnityEngine.Object.Destroy(hInfo.hSmallThumb);
+                    UnityEngine.Object.Destroy(hInfo.hOriginalThumb);
+                }
+            }
             hDicLoadFiles = null;
         }
     }

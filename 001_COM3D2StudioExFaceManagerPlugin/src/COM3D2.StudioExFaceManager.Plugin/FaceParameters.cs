@@ -108,6 +108,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         public FaceParameters(string code)
         {
+            Init();
             SetCompressedBase64(code);
         }
 

@@ -349,6 +349,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 		protected bool flgOldSyncEyeScale;
 		protected FaceParameters hClipboard;
 		protected string pszConfigCategoryName;
+		protected string pszConfigCategoryDefault;
 		protected string pszConfigFilenName;
 		protected FaceFileManager hFaceFileManager;
 		public FaceWindow hFaceWindow;
@@ -1171,7 +1172,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			Dictionary<string, string> data = hFaceWindow.GetMaidStoreData(hMaid);
 			if (data == null) return;
 			PhotoFaceData maidData = PhotoFaceData.Get(long.Parse(data["id"]));
-			pszConfigCategoryName = maidData.name;
+			if (pszConfigCategoryDefault != maidData.name) pszConfigCategoryName = pszConfigCategoryDefault = maidData.name;
 
 			// UI ロード用
 			GUILayout.BeginHorizontal();

@@ -43,9 +43,9 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 flgEyeLockMode = EEyeLockMode.Automatic;
                 flgOldEyeLocalMode = EEyeLockMode.Automatic;
 
-                hCurrentHeadLocalRotation = new Quaternion();
-                hCurrentEyeLLocalRotation = new Quaternion();
-                hCurrentEyeRLocalRotation = new Quaternion();
+                hCurrentHeadLocalRotation = Quaternion.identity;
+                hCurrentEyeLLocalRotation = Quaternion.identity;
+                hCurrentEyeRLocalRotation = Quaternion.identity;
 
                 hInitEyeLLocalRotation = new QuaternionEx();
                 hInitEyeRLocalRotation = new QuaternionEx();
