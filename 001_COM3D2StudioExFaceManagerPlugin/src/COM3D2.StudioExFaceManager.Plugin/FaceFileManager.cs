@@ -56,11 +56,11 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
             bool flgAttachPointGizmoRenderVisible = (bool)(hAttachPointGizmoRender.Visible);
             hAttachPointGizmoRender.Visible = false;
-            Texture2D hThumbnailOrigialFace = GetMaidFaceThumbnail(hMaid, 133, 200);
+            Texture2D hThumbnailOriginalFace = GetMaidFaceThumbnail(hMaid, 133, 200);
             Texture2D hThumbnailSmallFace = GetMaidFaceThumbnail(hMaid, 66, 100);
             hAttachPointGizmoRender.Visible = (bool)(flgAttachPointGizmoRenderVisible);
 
-            byte[] pnFaceThumbnailOriginalData = hThumbnailOrigialFace.EncodeToPNG();
+            byte[] pnFaceThumbnailOriginalData = hThumbnailOriginalFace.EncodeToPNG();
             byte[] pnFaceThumbnailSmallData = hThumbnailSmallFace.EncodeToPNG();
 
             PNGChunk[] phPNGHeaders = PNGConverter.Decode(pnFaceThumbnailOriginalData);
@@ -102,12 +102,12 @@ namespace COM3D2.StudioExFaceManager.Plugin
         protected string GetMaidFaceFilePath(string namePrimary, string nameSecondary)
         {
             string pszFileName = String.Format("Face_{0}_{1}_{2}.face.png", namePrimary, nameSecondary, DateTime.Now.ToString("yyyyMMddHHmmss"));
-            string pszFilePath = Path.Combine(GetMaidFaceFolderPatah(), pszFileName);
+            string pszFilePath = Path.Combine(GetMaidFaceFolderPath(), pszFileName);
 
             return pszFilePath;
         }
 
-        protected string GetMaidFaceFolderPatah()
+        protected string GetMaidFaceFolderPath()
         {
             string pszSaveFileFolder = Path.Combine("PhotoModeData", "MyFace(StduioEx)");
             string pstrDllPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
@@ -160,7 +160,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         public void OpenFaceFileFolder()
         {
-            string pszFileFolder = GetMaidFaceFolderPatah();
+            string pszFileFolder = GetMaidFaceFolderPath();
 
             if(Directory.Exists(pszFileFolder) == false)
             {

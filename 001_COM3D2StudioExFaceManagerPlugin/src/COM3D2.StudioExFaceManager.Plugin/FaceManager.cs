@@ -186,11 +186,11 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			{
 				get
 				{
-					return ppszHilightBackup[0];
+					return ppszHighlightBackup[0];
 				}
 				set
 				{
-					ppszHilightBackup[0] = value;
+					ppszHighlightBackup[0] = value;
 				}
 			}
 
@@ -198,11 +198,11 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			{
 				get
 				{
-					return ppszHilightBackup[1];
+					return ppszHighlightBackup[1];
 				}
 				set
 				{
-					ppszHilightBackup[1] = value;
+					ppszHighlightBackup[1] = value;
 				}
 			}
 		
@@ -210,7 +210,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			{
 				get
 				{
-					return ppszHilightBackup[0].ToLower().GetHashCode();
+					return ppszHighlightBackup[0].ToLower().GetHashCode();
 				}
 				private set {}
 			}
@@ -219,25 +219,25 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			{
 				get
 				{
-					return ppszHilightBackup[1].ToLower().GetHashCode();
+					return ppszHighlightBackup[1].ToLower().GetHashCode();
 				}
 				private set {}
 			}
 
-			public string[] ppszHilightBackup = new string[2];
+			public string[] ppszHighlightBackup = new string[2];
 
 			public HighlightState()
 			{
 				this.flgRemove = false;
-				ppszHilightBackup[0] = string.Empty;
-				ppszHilightBackup[1] = string.Empty;
+				ppszHighlightBackup[0] = string.Empty;
+				ppszHighlightBackup[1] = string.Empty;
 			}
 
 			public HighlightState(bool remove, string leftMenu, string rightMenu)
 			{
 				this.flgRemove = remove;
-				ppszHilightBackup[0] = leftMenu;
-				ppszHilightBackup[1] = rightMenu;
+				ppszHighlightBackup[0] = leftMenu;
+				ppszHighlightBackup[1] = rightMenu;
 			}
 		}
 
@@ -323,7 +323,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
 		protected bool flgShowLoadPanel;
 		protected ELoadPanelPosition flgLoadPanelPosition;
-		protected EFaceSettingMode flgActiveFaceGrou;
+		protected EFaceSettingMode flgActiveFaceGroup;
 		protected string pszOldMaidGUID;
 		protected WindowPartsInputSliderSet.SliderAndInputSet[] phStandardFaceParamSliders;
 		protected int nModExtraParameterCount;
@@ -350,7 +350,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 		protected FaceParameters hClipboard;
 		protected string pszConfigCategoryName;
 		protected string pszConfigCategoryDefault;
-		protected string pszConfigFilenName;
+		protected string pszConfigFileName;
 		protected FaceFileManager hFaceFileManager;
 		public FaceWindow hFaceWindow;
 		public WindowPartsFaceMorph hWindowPartsFaceMorph;
@@ -374,7 +374,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
 		public EFaceSettingMode ActiveFaceGroup
 		{
-			get { return flgActiveFaceGrou; }
+			get { return flgActiveFaceGroup; }
 			set { SetActiveFaceGroup(value); }
 		}
 
@@ -422,7 +422,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 		public void Init()
 		{
 			pszOldMaidGUID = string.Empty;
-			pszConfigFilenName = string.Empty;
+			pszConfigFileName = string.Empty;
 			hClipboard = new FaceParameters();
 			flgShowLoadPanel = false;
 			flgLoadPanelPosition = FaceManager.ELoadPanelPosition.Left;
@@ -457,7 +457,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
 		protected void SetActiveFaceGroup(EFaceSettingMode mode)
 		{
-			flgActiveFaceGrou = mode;
+			flgActiveFaceGroup = mode;
 
 			if (mode != EFaceSettingMode.File) flgShowLoadPanel = false;
 		}
@@ -496,7 +496,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
 			if (hMaid != null)
 			{
-				switch (flgActiveFaceGrou)
+				switch (flgActiveFaceGroup)
 				{
 					case EFaceSettingMode.Eye:
 						h += (FaceParamEyes.Length + ExFaceParamEyes.Length) * nSliderUnitHeight;
@@ -532,7 +532,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			return h;
 		}
 
-		public void UpdateMaidMasterParamters(Maid hMaid)
+		public void UpdateMaidMasterParameters(Maid hMaid)
 		{
 			if (hMaid.status.guid != pszOldMaidGUID)
 			{
@@ -550,7 +550,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 				if (hSlider == null) return;
 
 				List<WindowPartsInputSliderSet.SliderAndInputSet> tempSliders = new List<WindowPartsInputSliderSet.SliderAndInputSet>();
-				Dictionary<string, int> tempMaid = new Dictionary<string, int>();
+				Dictionary<string, int> tempSliderIndex = new Dictionary<string, int>();
 
 				int nSliderIndex = 0;
 				foreach (WindowPartsInputSliderSet phSet in hSlider)
@@ -559,15 +559,15 @@ namespace COM3D2.StudioExFaceManager.Plugin
 					foreach (WindowPartsInputSliderSet.SliderAndInputSet input in h)
 					{
 						tempSliders.Add(input);
-						tempMaid.Add(input.Name, nSliderIndex++);
+						tempSliderIndex.Add(input.Name, nSliderIndex++);
 					}
 				}
 
 				phStandardFaceParamSliders = tempSliders.ToArray();
 
-				for (i = 0; i < FaceParamEyes.Length; ++i) pnFaceIndexEyes[i] = tempMaid.ContainsKey(FaceParamEyes[i]) ? tempMaid[FaceParamEyes[i]] : -1;
-				for (i = 0; i < FaceParamBrows.Length; ++i) pnFaceIndexBrows[i] = tempMaid.ContainsKey(FaceParamBrows[i]) ? tempMaid[FaceParamBrows[i]] : -1;
-				for (i = 0; i < FaceParamMouths.Length; ++i) pnFaceIndexMouths[i] = tempMaid.ContainsKey(FaceParamMouths[i]) ? tempMaid[FaceParamMouths[i]] : -1;
+				for (i = 0; i < FaceParamEyes.Length; ++i) pnFaceIndexEyes[i] = tempSliderIndex.ContainsKey(FaceParamEyes[i]) ? tempSliderIndex[FaceParamEyes[i]] : -1;
+				for (i = 0; i < FaceParamBrows.Length; ++i) pnFaceIndexBrows[i] = tempSliderIndex.ContainsKey(FaceParamBrows[i]) ? tempSliderIndex[FaceParamBrows[i]] : -1;
+				for (i = 0; i < FaceParamMouths.Length; ++i) pnFaceIndexMouths[i] = tempSliderIndex.ContainsKey(FaceParamMouths[i]) ? tempSliderIndex[FaceParamMouths[i]] : -1;
 
 				TMorph hMorph = hMaid.body0.Face.morph;
 
@@ -670,13 +670,13 @@ namespace COM3D2.StudioExFaceManager.Plugin
 					{
 						HashSet<string> tempKeySet = new HashSet<string>();
 
-						foreach (string left in FaceParamEyes) tempKeySet.Add(left);
-						foreach (string left in FaceParamBrows) tempKeySet.Add(left);
-						foreach (string left in FaceParamMouths) tempKeySet.Add(left);
-						foreach (string left in ExFaceParamEyes) tempKeySet.Add(left);
-						foreach (string left in ExFaceParamBrows) tempKeySet.Add(left);
-						foreach (string left in ExFaceParamMouths) tempKeySet.Add(left);
-						foreach (string left in OutsideParams) tempKeySet.Add(left);
+						foreach (string key in FaceParamEyes) tempKeySet.Add(key);
+						foreach (string key in FaceParamBrows) tempKeySet.Add(key);
+						foreach (string key in FaceParamMouths) tempKeySet.Add(key);
+						foreach (string key in ExFaceParamEyes) tempKeySet.Add(key);
+						foreach (string key in ExFaceParamBrows) tempKeySet.Add(key);
+						foreach (string key in ExFaceParamMouths) tempKeySet.Add(key);
+						foreach (string key in OutsideParams) tempKeySet.Add(key);
 
 						List<string> tempModStrings = new List<string>();
 						foreach (string name in (System.Collections.IEnumerable)hMaid.body0.Face.morph.hash.Keys)
@@ -714,33 +714,33 @@ namespace COM3D2.StudioExFaceManager.Plugin
 		{
 			if (hMaid != null)
 			{
-				UpdateMaidMasterParamters(hMaid);
+				UpdateMaidMasterParameters(hMaid);
 
 				GUILayout.BeginHorizontal();
-				switch (flgActiveFaceGrou)
+				switch (flgActiveFaceGroup)
 				{
 					case EFaceSettingMode.Eye:
 					case EFaceSettingMode.Brow:
 					case EFaceSettingMode.Mouth:
 					case EFaceSettingMode.Additional:
-						if (GUILayout.Button("R", GUILayout.Width(20))) ClearParam(hMaid, ConvertModeFlg(flgActiveFaceGrou));
-						GUILayout.Label(ppszFaceCategoryName[(int)flgActiveFaceGrou], hStyleLabelTitle);
+						if (GUILayout.Button("R", GUILayout.Width(20))) ClearParam(hMaid, ConvertModeFlg(flgActiveFaceGroup));
+						GUILayout.Label(ppszFaceCategoryName[(int)flgActiveFaceGroup], hStyleLabelTitle);
 						GUILayout.FlexibleSpace();
-						if (GUILayout.Button("C", GUILayout.Width(20))) CopyParam(hMaid, ConvertModeFlg(flgActiveFaceGrou));
-						if (GUILayout.Button("P", GUILayout.Width(20))) PasteParam(hMaid, ConvertModeFlg(flgActiveFaceGrou));
+						if (GUILayout.Button("C", GUILayout.Width(20))) CopyParam(hMaid, ConvertModeFlg(flgActiveFaceGroup));
+						if (GUILayout.Button("P", GUILayout.Width(20))) PasteParam(hMaid, ConvertModeFlg(flgActiveFaceGroup));
 						break;
 					case EFaceSettingMode.Mod:
-						if (GUILayout.Button("R", GUILayout.Width(20))) ClearParam(hMaid, ConvertModeFlg(flgActiveFaceGrou));
+						if (GUILayout.Button("R", GUILayout.Width(20))) ClearParam(hMaid, ConvertModeFlg(flgActiveFaceGroup));
 
 						string group_name = string.Format("Count.{0}", nModExtraParameterCount);
 						
 						GUILayout.Label(group_name, hStyleLabelTitle);
 						GUILayout.FlexibleSpace();
-						if (GUILayout.Button("C", GUILayout.Width(20))) CopyParam(hMaid, ConvertModeFlg(flgActiveFaceGrou));
-						if (GUILayout.Button("P", GUILayout.Width(20))) PasteParam(hMaid, ConvertModeFlg(flgActiveFaceGrou));
+						if (GUILayout.Button("C", GUILayout.Width(20))) CopyParam(hMaid, ConvertModeFlg(flgActiveFaceGroup));
+						if (GUILayout.Button("P", GUILayout.Width(20))) PasteParam(hMaid, ConvertModeFlg(flgActiveFaceGroup));
 						break;
 					case EFaceSettingMode.File:
-						GUILayout.Label(ppszFaceCategoryName[(int)flgActiveFaceGrou], hStyleLabelTitle);
+						GUILayout.Label(ppszFaceCategoryName[(int)flgActiveFaceGroup], hStyleLabelTitle);
 						break;
 				}
 				GUILayout.Space(8);
@@ -751,7 +751,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 				GUILayout.Space(5);
 				GUILayout.BeginVertical();
 
-				switch (flgActiveFaceGrou)
+				switch (flgActiveFaceGroup)
 				{
 					case EFaceSettingMode.Eye:
 						StandardFaceSliders(pnFaceIndexEyes, FaceNameEyes);
@@ -1200,7 +1200,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			GUILayout.EndHorizontal();
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("名前", hStyleLabelTitle, GUILayout.Width(40));
-			pszConfigFilenName = GUILayout.TextField(pszConfigFilenName, 20);
+			pszConfigFileName = GUILayout.TextField(pszConfigFileName, 20);
 			GUILayout.EndHorizontal();
 			GUILayout.Space(3);
 			GUILayout.BeginHorizontal();
@@ -1714,7 +1714,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			FaceParameters hParams = MakeCurrentFaceParameters(hMaid);
 			byte[] bytes = hParams.GetBinary();
 
-			hFaceFileManager.SaveFaceConfigFile(hMaid, bytes, pszConfigCategoryName, pszConfigFilenName);
+			hFaceFileManager.SaveFaceConfigFile(hMaid, bytes, pszConfigCategoryName, pszConfigFileName);
 		}
 
 		protected void AttachSelectedFaceConfigFile(Maid hMaid, FaceParameters hParams)
@@ -1726,7 +1726,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			if (!dic.ContainsKey(maidData.setting_name)) return;
 			float[] value = dic[maidData.setting_name];
 
-			UpdateMaidMasterParamters(hMaid); // これだけは実行しないと過去のINDEXを踏む可能性がある
+			UpdateMaidMasterParameters(hMaid); // これだけは実行しないと過去のINDEXを踏む可能性がある
 
 			int i;
 
@@ -1819,7 +1819,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 				case ELoadPhase.LoadFinishing:
 
 				{
-					UpdateMaidMasterParamters(hMaid); // これだけは実行しないと過去のINDEXを踏む可能性がある
+					UpdateMaidMasterParameters(hMaid); // これだけは実行しないと過去のINDEXを踏む可能性がある
 
 					Dictionary<string, string> data = hFaceWindow.GetMaidStoreData(hMaid);
 					PhotoFaceData maidData = PhotoFaceData.Get(long.Parse(data["id"]));
@@ -1939,25 +1939,25 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
 		public void SetEyeHighlightState(Maid hMaid, bool remove)
 		{
-			bool flg1 = false;
+			bool flgRemoved = false;
 			if (hDicHighlightState.ContainsKey(hMaid.status.guid))
 			{
-				flg1 = hDicHighlightState[hMaid.status.guid].flgRemove;
+				flgRemoved = hDicHighlightState[hMaid.status.guid].flgRemove;
 			}
 			else
 			{
 				hDicHighlightState.Add(hMaid.status.guid, new HighlightState());
 			}
 
-			if (flg1 != remove) ChangeEyeHighlightState(hMaid);
+			if (flgRemoved != remove) ChangeEyeHighlightState(hMaid);
 		}
 
 		public void ChangeEyeHighlightState(Maid hMaid)
 		{
-			bool flg1 = false;
+			bool flgRemoved = false;
 			if (hDicHighlightState.ContainsKey(hMaid.status.guid))
 			{
-				flg1 = hDicHighlightState[hMaid.status.guid].flgRemove;
+				flgRemoved = hDicHighlightState[hMaid.status.guid].flgRemove;
 			}
 			else
 			{
@@ -1968,7 +1968,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			HighlightState hState = hDicHighlightState[hMaid.status.guid];
 			hState.hRefMaid = hMaid;
 
-			if (flg1)
+			if (flgRemoved)
 			{
 				if (hState.LeftMenu != null && hState.LeftMenu != string.Empty)
 				{
@@ -1987,19 +1987,19 @@ namespace COM3D2.StudioExFaceManager.Plugin
 			}
 			else
 			{
-				MaidProp t1 = hMaid.GetProp(MPN.eye_hi);
-				MaidProp t2 = hMaid.GetProp(MPN.eye_hi_r);
+				MaidProp hLeftProp = hMaid.GetProp(MPN.eye_hi);
+				MaidProp hRightProp = hMaid.GetProp(MPN.eye_hi_r);
 
-				if (t1 != null && t1.strFileName != string.Empty)
+				if (hLeftProp != null && hLeftProp.strFileName != string.Empty)
 				{
-					hState.LeftMenu = t1.strFileName;
+					hState.LeftMenu = hLeftProp.strFileName;
 					hMaid.SetProp(MPN.eye_hi, pszNonHighlightMenu, pszNonHighlightMenu.ToLower().GetHashCode(), false, false);
 					flgFlushProp = true;
 				}
 
-				if (t2 != null && t2.strFileName != string.Empty)
+				if (hRightProp != null && hRightProp.strFileName != string.Empty)
 				{
-					hState.RightMenu = t2.strFileName;
+					hState.RightMenu = hRightProp.strFileName;
 					hMaid.SetProp(MPN.eye_hi_r, pszNonHighlightMenu, pszNonHighlightMenu.ToLower().GetHashCode(), false, false);
 					flgFlushProp = true;
 				}
@@ -2040,7 +2040,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 				Maid hMaid = hCharaMgr.GetMaid(i);
 				if (hMaid != null)
 				{
-					UpdateMaidMasterParamters(hMaid);
+					UpdateMaidMasterParameters(hMaid);
 					FaceParameters hParams = MakeCurrentFaceParameters(hMaid);
 
 					XElement hElement = new XElement("Maid");

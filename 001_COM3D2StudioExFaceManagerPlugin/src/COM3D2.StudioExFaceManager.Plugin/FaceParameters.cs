@@ -265,7 +265,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             hBW.Write(hHeadLockState.flgShowEyeLGizmo);
             hBW.Write(hHeadLockState.flgShowEyeRGizmo);
             hBW.Write((int)(hHeadLockState.flgEyeLockMode));
-            hBW.Write((int)(hHeadLockState.flgOldEyeLocalMode));
+            hBW.Write((int)(hHeadLockState.flgOldEyeLockMode));
             hBW.Write(hHeadLockState.hCurrentHeadLocalRotation.x);
             hBW.Write(hHeadLockState.hCurrentHeadLocalRotation.y);
             hBW.Write(hHeadLockState.hCurrentHeadLocalRotation.z);
@@ -387,7 +387,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                     hHeadLockState.flgShowEyeLGizmo = hBR.ReadBoolean();
                     hHeadLockState.flgShowEyeRGizmo = hBR.ReadBoolean();
                     hHeadLockState.flgEyeLockMode = (HeadLockManager.EEyeLockMode)(hBR.ReadInt32());
-                    hHeadLockState.flgOldEyeLocalMode = (HeadLockManager.EEyeLockMode)(hBR.ReadInt32());
+                    hHeadLockState.flgOldEyeLockMode = (HeadLockManager.EEyeLockMode)(hBR.ReadInt32());
                     hHeadLockState.hCurrentHeadLocalRotation = new Quaternion(hBR.ReadSingle(), hBR.ReadSingle(), hBR.ReadSingle(), hBR.ReadSingle());
                     hHeadLockState.hCurrentEyeLLocalRotation = new Quaternion(hBR.ReadSingle(), hBR.ReadSingle(), hBR.ReadSingle(), hBR.ReadSingle());
                     hHeadLockState.hCurrentEyeRLocalRotation = new Quaternion(hBR.ReadSingle(), hBR.ReadSingle(), hBR.ReadSingle(), hBR.ReadSingle());

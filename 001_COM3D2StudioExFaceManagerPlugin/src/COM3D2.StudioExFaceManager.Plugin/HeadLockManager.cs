@@ -14,7 +14,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             public bool flgShowEyeLGizmo = false;
             public bool flgShowEyeRGizmo = false;
             public EEyeLockMode flgEyeLockMode = EEyeLockMode.Automatic;
-            public EEyeLockMode flgOldEyeLocalMode = EEyeLockMode.Automatic;
+            public EEyeLockMode flgOldEyeLockMode = EEyeLockMode.Automatic;
             public Quaternion hCurrentHeadLocalRotation;
             public Quaternion hCurrentEyeLLocalRotation;
             public Quaternion hCurrentEyeRLocalRotation;
@@ -41,7 +41,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 flgShowEyeLGizmo = false;
                 flgShowEyeRGizmo = false;
                 flgEyeLockMode = EEyeLockMode.Automatic;
-                flgOldEyeLocalMode = EEyeLockMode.Automatic;
+                flgOldEyeLockMode = EEyeLockMode.Automatic;
 
                 hCurrentHeadLocalRotation = Quaternion.identity;
                 hCurrentEyeLLocalRotation = Quaternion.identity;
@@ -67,7 +67,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 flgShowEyeLGizmo = rhs.flgShowEyeLGizmo;
                 flgShowEyeRGizmo = rhs.flgShowEyeRGizmo;
                 flgEyeLockMode = rhs.flgEyeLockMode;
-                flgOldEyeLocalMode = rhs.flgOldEyeLocalMode;
+                flgOldEyeLockMode = rhs.flgOldEyeLockMode;
 
                 hCurrentHeadLocalRotation = new UnityEngine.Quaternion(rhs.hCurrentHeadLocalRotation.x, rhs.hCurrentHeadLocalRotation.y, rhs.hCurrentHeadLocalRotation.z, rhs.hCurrentHeadLocalRotation.w);
                 hCurrentEyeLLocalRotation = new UnityEngine.Quaternion(rhs.hCurrentEyeLLocalRotation.x, rhs.hCurrentEyeLLocalRotation.y, rhs.hCurrentEyeLLocalRotation.z, rhs.hCurrentEyeLLocalRotation.w);
@@ -475,11 +475,11 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         protected void UpdateEyeLockMode(Maid hMaid, HeadLockState hls, int index)
         {
-            hls.flgOldEyeLocalMode = hls.flgEyeLockMode;
+            hls.flgOldEyeLockMode = hls.flgEyeLockMode;
             hls.flgEyeLockMode = (EEyeLockMode)index;
 
             // Automaticから任意モードに変わった時に基準姿勢を更新する
-            if(hls.flgOldEyeLocalMode == EEyeLockMode.Automatic && hls.flgEyeLockMode != EEyeLockMode.Automatic)
+            if(hls.flgOldEyeLockMode == EEyeLockMode.Automatic && hls.flgEyeLockMode != EEyeLockMode.Automatic)
             {
                 hls.hInitEyeLLocalRotation = new QuaternionEx(hMaid.body0.trsEyeL.localRotation);
                 hls.hInitEyeRLocalRotation = new QuaternionEx(hMaid.body0.trsEyeR.localRotation);

@@ -72,7 +72,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             FuncSyncMaidList    = null;
         }
 
-        public void Satrtup()
+        public void Startup()
         {
             this.Init();
             this.InitUnityObjects();

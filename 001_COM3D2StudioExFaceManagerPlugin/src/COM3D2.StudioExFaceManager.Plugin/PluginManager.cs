@@ -36,7 +36,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
         // UI配置用アトリビュート
         public int nWndBaseFontSize = 14;
         public int nLabelFontSize = 14;
-        public int nEditerFontSizew = 12;
+        public int nEditorFontSize = 12;
 
         // GUIStyle
         public GUIStyle hStyleWindow;
@@ -120,7 +120,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             hStyleWindow.alignment = TextAnchor.UpperCenter;
 
             hStyleStdButton = new GUIStyle((GUIStyle)"button");
-            hStyleStdButton.fontSize = nEditerFontSizew;
+            hStyleStdButton.fontSize = nEditorFontSize;
             hStyleStdButton.alignment = TextAnchor.MiddleCenter;
 
             hStyleLeftLabel = new GUIStyle((GUIStyle)"label");

@@ -120,7 +120,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
                 hFaceManager.LoadPanelPosition = (hPluginConfig.flgLoadPanelOnLeft == true) ? FaceManager.ELoadPanelPosition.Left : FaceManager.ELoadPanelPosition.Right;
 
-                hMaidSelector.Satrtup();
+                hMaidSelector.Startup();
 
                 //表情ウィンドウの初期化
                 hFaceManager.Startup();
@@ -420,15 +420,15 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
                     if (hFaceManager.ShowLoadPanel == true && hFaceManager.ActiveFaceGroup == FaceManager.EFaceSettingMode.File && hMaidCurrentSelected != null)
                     {
-                        int hWndWidth = (int)rtWindow.width;
-                        int hWndHeight = (int)rtWindow.height + heightSpace + hFaceManager.GetAdditionalPanelHeight(hMaidCurrentSelected);
-                        hWndHeight *= 2;
+                        int nWndWidth = (int)rtWindow.width;
+                        int nWndHeight = (int)rtWindow.height + heightSpace + hFaceManager.GetAdditionalPanelHeight(hMaidCurrentSelected);
+                        nWndHeight *= 2;
 
-                        int hWndXPos = (int)rtWindow.x + (((int)hFaceManager.LoadPanelPosition == 0) ? -heightSpace - (int)hWndWidth : heightSpace + (int)rtWindow.width);
-                        int hWndYPos = (int)rtWindow.y;
+                        int nWndXPos = (int)rtWindow.x + ((hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left) ? -heightSpace - nWndWidth : heightSpace + (int)rtWindow.width);
+                        int nWndYPos = (int)rtWindow.y;
 
                         GUI.WindowFunction funcDrawUILoadPanel = DrawUILoadPanel;
-                        Rect rtWindow3 = new Rect(hWndXPos, hWndYPos, hWndWidth, hWndHeight);
+                        Rect rtWindow3 = new Rect(nWndXPos, nWndYPos, nWndWidth, nWndHeight);
                         rtWindow3 = GUI.Window(hPluginManager.PanelID + 2, rtWindow3, funcDrawUILoadPanel, "表情設定ファイル一覧", hPluginManager.hStyleWindow);
 
                     }

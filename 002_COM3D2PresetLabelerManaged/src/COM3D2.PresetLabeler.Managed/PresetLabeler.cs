@@ -32,7 +32,7 @@ namespace COM3D2.PresetLabeler.Managed
             // 描画リソース管理クラス
             DrawResouces hGeneralDraws = new DrawResouces( hConfig.phGeneralRules[ 0 ] );
             DrawResouces hCustomDraws = null;
-            DrawResouces hTargetReource = null;
+            DrawResouces hTargetResource = null;
             Rule hRuleElement = null;
 
             // プリセットボタンをなぞる
@@ -56,37 +56,37 @@ namespace COM3D2.PresetLabeler.Managed
                 
 
                 // ルールを検査
-                int merchNo = -1;
+                int matchNo = -1;
                 for ( int index = 0; index < hConfig.phCustomRules.Length; index++ )
                 {
                     bool flgMatch = hConfig.phCustomRules[ index ].IsTarget( pszPresetName );
                     if ( flgMatch == true )
                     {
-                        merchNo = index; break;
+                        matchNo = index; break;
                     }
                 }
 
                 // 該当するルールがある場合
-                if ( merchNo >= 0 )
+                if ( matchNo >= 0 )
                 {
-                    hRuleElement = hConfig.phCustomRules[ merchNo ];
+                    hRuleElement = hConfig.phCustomRules[ matchNo ];
 
                     // 転写先の描画リソースを作成
                     hCustomDraws = new DrawResouces( hRuleElement );
-                    hTargetReource = hCustomDraws;
+                    hTargetResource = hCustomDraws;
                 }
                 else
                 {
                     hRuleElement = hConfig.phGeneralRules[ 0 ];
-                    hTargetReource = hGeneralDraws;
+                    hTargetResource = hGeneralDraws;
                 }
 
                 // 固定テクスチャ（背面）
-                if ( hTargetReource.hBMPBackTexture != null )
+                if ( hTargetResource.hBMPBackTexture != null )
                 {
                     Bitmap hComposeImage = new Bitmap( bitmap.Width, bitmap.Height );
                     System.Drawing.Graphics g1 = System.Drawing.Graphics.FromImage( hComposeImage );
-                    g1.DrawImageUnscaled( hTargetReource.hBMPBackTexture, pos0 ); // 後面画像
+                    g1.DrawImageUnscaled( hTargetResource.hBMPBackTexture, pos0 ); // 後面画像
                     g1.DrawImageUnscaled( bitmap, pos0 ); // クローンイメージ
                     g1.Dispose();
 
@@ -99,9 +99,9 @@ namespace COM3D2.PresetLabeler.Managed
                 System.Drawing.Graphics g = System.Drawing.Graphics.FromImage( bitmap );
 
                 // 固定テクスチャ（前面）
-                if ( hTargetReource.hBMPFrontTexture != null )
+                if ( hTargetResource.hBMPFrontTexture != null )
                 {
-                    g.DrawImageUnscaled( hTargetReource.hBMPFrontTexture, pos0 );
+                    g.DrawImageUnscaled( hTargetResource.hBMPFrontTexture, pos0 );
                 }
 
                 int h01 = 0, h02 = bitmap.Height;
@@ -120,20 +120,20 @@ namespace COM3D2.PresetLabeler.Managed
                             }
 
                             // 背面画像
-                            if ( hTargetReource.phBMPCustomTextures[ index ] != null )
+                            if ( hTargetResource.phBMPCustomTextures[ index ] != null )
                             {
                                 System.Drawing.Point pos = new System.Drawing.Point();
                                 pos.X = hRuleElement.phDrawElements[ index ].hCustomTexture.nXOffset;
                                 pos.Y = -( hRuleElement.phDrawElements[ index ].hCustomTexture.nYOffset );
                                 pos.Y += ( ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top ) ? h01 : h02 );
 
-                                g.DrawImageUnscaled( hTargetReource.phBMPCustomTextures[ index ], pos );
+                                g.DrawImageUnscaled( hTargetResource.phBMPCustomTextures[ index ], pos );
                             }
 
                             // 背面塗り潰し
-                            int backHitght = hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
+                            int backHeight = hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
                             int backOffset = ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top ) ? h01 : h02;
-                            g.FillRectangle( hTargetReource.phBackPanelBrushs[ index ], 0, backOffset, bitmap.Width, backHitght );
+                            g.FillRectangle( hTargetResource.phBackPanelBrushs[ index ], 0, backOffset, bitmap.Width, backHeight );
 
                             // 文字列の書き込み
                             string pszRefString = pszPresetRefTags[ hRuleElement.phDrawElements[ index ].nRefIndex ].Trim();
@@ -150,10 +150,10 @@ namespace COM3D2.PresetLabeler.Managed
                             textpt.X = hRuleElement.phDrawElements[ index ].hTextPosition.dXOffset;
                             if ( format.Alignment == StringAlignment.Center ) { textpt.X += ( bitmap.Width / 2.0f ); }
                             else if ( format.Alignment == StringAlignment.Far ) { textpt.X += ( bitmap.Width ); }
-                            textpt.Y = ( (float) backOffset ) + ( (float) backHitght / 2.0f ) - ( hRuleElement.phDrawElements[ index ].hTextPosition.dYOffset );
+                            textpt.Y = ( (float) backOffset ) + ( (float) backHeight / 2.0f ) - ( hRuleElement.phDrawElements[ index ].hTextPosition.dYOffset );
 
                             // 文字列を書き込む
-                            g.DrawString( pszRefString, hTargetReource.phFonts[ index ], hTargetReource.phTextBrushs[ index ], textpt, format );
+                            g.DrawString( pszRefString, hTargetResource.phFonts[ index ], hTargetResource.phTextBrushs[ index ], textpt, format );
 
                             // 表示位置が Top 固定の場合
                             if ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top )
