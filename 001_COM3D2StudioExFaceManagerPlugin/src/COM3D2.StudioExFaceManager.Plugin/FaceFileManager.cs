@@ -52,13 +52,13 @@ namespace COM3D2.StudioExFaceManager.Plugin
             Type cIkMgrType = hPEW.ik_mgr.GetType();
             FieldInfo gizmo_dict_info = cIkMgrType.GetField("gizmo_render_dic_", BindingFlags.NonPublic | BindingFlags.Instance);
             Dictionary<IKManager.BoneType, GizmoRenderTarget> gizmo_render_dic_ = (Dictionary<IKManager.BoneType, GizmoRenderTarget>)(gizmo_dict_info.GetValue(hPEW.ik_mgr));
-            GizmoRender hAttachPointGizmoRender = ((GizmoRender)(gizmo_render_dic_[IKManager.BoneType.ATTACHPOINT]));
+            GizmoRender hAttachPointGizmoRender = gizmo_render_dic_[IKManager.BoneType.ATTACHPOINT];
 
-            bool flgAttachPointGizmoRenderVisible = (bool)(hAttachPointGizmoRender.Visible);
+            bool flgAttachPointGizmoRenderVisible = hAttachPointGizmoRender.Visible;
             hAttachPointGizmoRender.Visible = false;
             Texture2D hThumbnailOriginalFace = GetMaidFaceThumbnail(hMaid, 133, 200);
             Texture2D hThumbnailSmallFace = GetMaidFaceThumbnail(hMaid, 66, 100);
-            hAttachPointGizmoRender.Visible = (bool)(flgAttachPointGizmoRenderVisible);
+            hAttachPointGizmoRender.Visible = flgAttachPointGizmoRenderVisible;
 
             byte[] pnFaceThumbnailOriginalData = hThumbnailOriginalFace.EncodeToPNG();
             byte[] pnFaceThumbnailSmallData = hThumbnailSmallFace.EncodeToPNG();
@@ -131,9 +131,9 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 Camera hCamera = hThumShot.gameObject.GetComponent<Camera>();
 
                 hCamera.enabled = false;
-                hCamera.fieldOfView = 1.400000E+01f;
-                hThumShot.transform.position = hNeck.TransformPoint(hNeck.localPosition + new Vector3(3.100000E-01f, 1.070000E+00f, 0.000000E+00f));
-                hThumShot.transform.rotation = hNeck.rotation * Quaternion.Euler(9.000000E+01f, 0.000000E+00f, 9.000000E+01f);
+                hCamera.fieldOfView = 14f;
+                hThumShot.transform.position = hNeck.TransformPoint(hNeck.localPosition + new Vector3(0.31f, 1.07f, 0f));
+                hThumShot.transform.rotation = hNeck.rotation * Quaternion.Euler(90f, 0f, 90f);
 
                 var size = new Size<int>(width, height);
                 var target_tex = new RenderTexture(size.width, size.height, 24, RenderTextureFormat.ARGB32);

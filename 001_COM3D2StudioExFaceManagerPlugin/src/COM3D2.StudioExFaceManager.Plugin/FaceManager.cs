@@ -555,8 +555,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 				int nSliderIndex = 0;
 				foreach (WindowPartsInputSliderSet phSet in hSlider)
 				{
-					var h = phSet.SliderAndInput;
-					foreach (WindowPartsInputSliderSet.SliderAndInputSet input in h)
+					foreach (WindowPartsInputSliderSet.SliderAndInputSet input in phSet.SliderAndInput)
 					{
 						tempSliders.Add(input);
 						tempSliderIndex.Add(input.Name, nSliderIndex++);
@@ -679,7 +678,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 						foreach (string key in OutsideParams) tempKeySet.Add(key);
 
 						List<string> tempModStrings = new List<string>();
-						foreach (string name in (System.Collections.IEnumerable)hMaid.body0.Face.morph.hash.Keys)
+						foreach (string name in hMaid.body0.Face.morph.hash.Keys)
 						{
 							if (!tempKeySet.Contains(name))
 							{
@@ -1391,7 +1390,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 						hFaceWindow.OnClickCheckBox(phSecondaryAdditionalFaceEffectChecks[i]);
 					}
 
-					StudioExFaceManager.hFaceManager.SetEyeHighlightState(hMaid, false);
+					SetEyeHighlightState(hMaid, false);
 					hFaceWindow.SliderFaceToX.SliderAndInput[0].Object.value = 0;
 					hFaceWindow.SliderFaceToY.SliderAndInput[0].Object.value = 0;
 
@@ -1583,7 +1582,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 						hFaceWindow.OnClickCheckBox(phSecondaryAdditionalFaceEffectChecks[i]);
 					}
 
-					StudioExFaceManager.hFaceManager.SetEyeHighlightState(hMaid, hClipboard.flgRemoveHighlight);
+					SetEyeHighlightState(hMaid, hClipboard.flgRemoveHighlight);
                     hHeadLockManagerRef.SetCancelMabatakiState(hMaid, hClipboard.hHeadLockState.flgCancelMabataki);
 
 					hFaceWindow.SliderFaceToX.SliderAndInput[0].Object.value = hClipboard.pdTertiaryAdditionalParams[0];

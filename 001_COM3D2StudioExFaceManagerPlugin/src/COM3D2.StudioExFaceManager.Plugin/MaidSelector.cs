@@ -781,7 +781,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 this.nLength = this.ChangeEndian(hReader.ReadUInt32());
                 this.pnHeader= hReader.ReadBytes(nHeaderLength);
                 this.pnData  = hReader.ReadBytes((int)this.nLength);
-                this.pnCRC   = this.ChangeEndian( hReader.ReadBytes(nHeaderLength) );
+                this.pnCRC   = this.ChangeEndian( hReader.ReadBytes(CRC32.Length) );
             }
             catch(Exception e)
             {
@@ -818,8 +818,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         public bool HeaderCheck(string tag)
         {
-            var hEnc = new System.Text.UTF8Encoding(false);
-            var headerBytes = hEnc.GetBytes(tag);
+            var headerBytes = this.hEnc.GetBytes(tag);
             if (headerBytes.Length != this.pnHeader.Length)
             {
                 return false;
@@ -958,13 +957,13 @@ namespace COM3D2.StudioExFaceManager.Plugin
         static CRC32()
         {
             pnCRCTable = new uint[nTableLength];
-            for(uint i = 0;i < 256;i++)
+            for(uint i = 0;i < nTableLength;i++)
             {
                 uint k;
                 uint c = i;
                 for(k = 0;k < 8;k++)
                 {
-                    c = (uint)((c & 1) == 0 ? c >> 1 : 0xedb88320 ^ (c >> 1));
+                    c = (c & 1) == 0 ? c >> 1 : 0xedb88320 ^ (c >> 1);
                 }
                 pnCRCTable[i] = c;
             }
@@ -978,7 +977,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             {
                 c = pnCRCTable[(c ^ buf[i]) & nTableLength - 1] ^ (c >> 8);
             }
-            uint r = (uint)(c ^ 0xffffffff);
+            uint r = c ^ 0xffffffff;
 
             var returnBytes = System.BitConverter.GetBytes(r);
             return returnBytes;

@@ -61,7 +61,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         public Rect UpdateCurrentWndSize()
         {
-            hRectPanel = new Rect(hRectPanel.x, hRectPanel.y, (float)nPanelWidth, GetPanelHeight());
+            hRectPanel = new Rect(hRectPanel.x, hRectPanel.y, nPanelWidth, GetPanelHeight());
 
             return hRectPanel;
         }
@@ -115,19 +115,19 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         protected void InitGUIStyles()
         {
-            hStyleWindow = new GUIStyle((GUIStyle)"box");
+            hStyleWindow = new GUIStyle("box");
             hStyleWindow.fontSize = nWndBaseFontSize;
             hStyleWindow.alignment = TextAnchor.UpperCenter;
 
-            hStyleStdButton = new GUIStyle((GUIStyle)"button");
+            hStyleStdButton = new GUIStyle("button");
             hStyleStdButton.fontSize = nEditorFontSize;
             hStyleStdButton.alignment = TextAnchor.MiddleCenter;
 
-            hStyleLeftLabel = new GUIStyle((GUIStyle)"label");
+            hStyleLeftLabel = new GUIStyle("label");
             hStyleLeftLabel.fontSize = nLabelFontSize;
             hStyleLeftLabel.alignment = TextAnchor.MiddleLeft;
 
-            hStyleRightLabel = new GUIStyle((GUIStyle)"label");
+            hStyleRightLabel = new GUIStyle("label");
             hStyleRightLabel.fontSize = nLabelFontSize;
             hStyleRightLabel.alignment = TextAnchor.MiddleRight;
         }

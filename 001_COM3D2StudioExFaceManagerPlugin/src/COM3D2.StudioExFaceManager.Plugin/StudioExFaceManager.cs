@@ -138,7 +138,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             {
                 //データ保存
                 hPluginConfig.flgShowOnStartup = flgShowWnd;
-                hPluginConfig.flgLoadPanelOnLeft = (hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left) ? true : false;
+                hPluginConfig.flgLoadPanelOnLeft = hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left;
 
                 //スタジオモードから離れたら強制的に非表示にする
                 flgShowWnd = false;
@@ -171,7 +171,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 {
                     hPluginConfig.flgShowOnStartup = false;
 
-                    hPluginConfig.flgLoadPanelOnLeft = (hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left) ? true : false;
+                    hPluginConfig.flgLoadPanelOnLeft = hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left;
 
                     hPluginConfig.pszPanelPosition = hPluginManager.GetCurrentPanelPos();
                     hPluginConfig.WriteXML();
@@ -206,7 +206,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                         {
                             hPluginConfig.flgShowOnStartup = false;
 
-                            hPluginConfig.flgLoadPanelOnLeft = (hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left) ? true : false;
+                            hPluginConfig.flgLoadPanelOnLeft = hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left;
 
                             hPluginConfig.pszPanelPosition = hPluginManager.GetCurrentPanelPos();
                             hPluginConfig.WriteXML();
@@ -458,7 +458,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
                     //設定保存
                     hPluginConfig.flgShowOnStartup = false;
 
-                    hPluginConfig.flgLoadPanelOnLeft = (hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left) ? true : false;
+                    hPluginConfig.flgLoadPanelOnLeft = hFaceManager.LoadPanelPosition == FaceManager.ELoadPanelPosition.Left;
 
                     hPluginConfig.pszPanelPosition = hPluginManager.GetCurrentPanelPos();
                     hPluginConfig.WriteXML();

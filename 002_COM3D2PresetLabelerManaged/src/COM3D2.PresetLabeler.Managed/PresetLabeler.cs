@@ -150,7 +150,7 @@ namespace COM3D2.PresetLabeler.Managed
                             textpt.X = hRuleElement.phDrawElements[ index ].hTextPosition.dXOffset;
                             if ( format.Alignment == StringAlignment.Center ) { textpt.X += ( bitmap.Width / 2.0f ); }
                             else if ( format.Alignment == StringAlignment.Far ) { textpt.X += ( bitmap.Width ); }
-                            textpt.Y = ( (float) backOffset ) + ( (float) backHeight / 2.0f ) - ( hRuleElement.phDrawElements[ index ].hTextPosition.dYOffset );
+                            textpt.Y = backOffset + ( backHeight / 2.0f ) - ( hRuleElement.phDrawElements[ index ].hTextPosition.dYOffset );
 
                             // 文字列を書き込む
                             g.DrawString( pszRefString, hTargetResource.phFonts[ index ], hTargetResource.phTextBrushs[ index ], textpt, format );
