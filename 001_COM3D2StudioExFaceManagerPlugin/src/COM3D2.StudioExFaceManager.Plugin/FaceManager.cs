@@ -407,7 +407,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 		protected int[] pnExFaceIndexEyes = new int[ExFaceParamEyes.Length];		// 拡張CONSTからINDEXを特定、リンク
 		protected int[] pnExFaceIndexBrows = new int[ExFaceParamBrows.Length];		// 拡張CONSTからINDEXを特定、リンク
 		protected int[] pnExFaceIndexMouths = new int[ExFaceParamMouths.Length];	// 拡張CONSTからINDEXを特定、リンク
-		protected int[] pnExFaceindexAll = new int[ExFaceParamAll.Length];			// 拡張CONSTからINDEXを特定、リンク
+		protected int[] pnExFaceIndexAll = new int[ExFaceParamAll.Length];			// 拡張CONSTからINDEXを特定、リンク
 
 		protected Vector2 hModSliderPanelScroll = new Vector2();                // modスライダー用
 		protected readonly string pszNonHighlightMenu = "_i_skinhi002.menu";    // 左右目ハイライト非表示ファイル
@@ -613,11 +613,11 @@ namespace COM3D2.StudioExFaceManager.Plugin
 				{
 					if (hMorph.hash.ContainsKey(ExFaceParamAll[i]))
 					{
-						pnExFaceindexAll[i] = (int)hMorph.hash[ExFaceParamAll[i]];
+						pnExFaceIndexAll[i] = (int)hMorph.hash[ExFaceParamAll[i]];
 					}
 					else
 					{
-						pnExFaceindexAll[i] = -1;
+						pnExFaceIndexAll[i] = -1;
 					}
 				}
 

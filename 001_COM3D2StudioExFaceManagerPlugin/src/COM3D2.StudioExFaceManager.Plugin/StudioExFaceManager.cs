@@ -90,10 +90,10 @@ namespace COM3D2.StudioExFaceManager.Plugin
         }
 
         //シーン遷移時の初期化処理
-        public void OnChangedSceneLevel(Scene scenename, LoadSceneMode SceneMode)
+        public void OnChangedSceneLevel(Scene scene, LoadSceneMode SceneMode)
         {
             //Title画面に戻ったら　ギアメニュー登録
-            if (scenename.name == "SceneTitle")
+            if (scene.name == "SceneTitle")
             {
                 hGearMenuManager.RegistGearMenu(this, ClickGearButton);
             }
@@ -104,7 +104,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
             flgOldStateStudioMode = flgOnStateStudioMode;
 
             //遷移後
-            flgOnStateStudioMode = (scenename.name == "ScenePhotoMode");
+            flgOnStateStudioMode = (scene.name == "ScenePhotoMode");
 
 
             //スタジオモードへ変更された

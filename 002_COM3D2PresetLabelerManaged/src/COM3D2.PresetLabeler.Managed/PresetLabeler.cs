@@ -104,7 +104,7 @@ namespace COM3D2.PresetLabeler.Managed
                     g.DrawImageUnscaled( hTargetResource.hBMPFrontTexture, pos0 );
                 }
 
-                int h01 = 0, h02 = bitmap.Height;
+                int topOffset = 0, botOffset = bitmap.Height;
                 for ( int index = 0; index < hRuleElement.phDrawElements.Length; index++ )
                 {
                     bool flgRefIndexed = ( ( hRuleElement.phDrawElements[ index ].nRefIndex >= 0 ) && ( hRuleElement.phDrawElements[ index ].nRefIndex < pszPresetRefTags.Length ) );
@@ -116,7 +116,7 @@ namespace COM3D2.PresetLabeler.Managed
                             // 表示位置が Bot 固定
                             if ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Bot )
                             {
-                                h02 -= hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
+                                botOffset -= hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
                             }
 
                             // 背面画像
@@ -125,14 +125,14 @@ namespace COM3D2.PresetLabeler.Managed
                                 System.Drawing.Point pos = new System.Drawing.Point();
                                 pos.X = hRuleElement.phDrawElements[ index ].hCustomTexture.nXOffset;
                                 pos.Y = -( hRuleElement.phDrawElements[ index ].hCustomTexture.nYOffset );
-                                pos.Y += ( ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top ) ? h01 : h02 );
+                                pos.Y += ( ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top ) ? topOffset : botOffset );
 
                                 g.DrawImageUnscaled( hTargetResource.phBMPCustomTextures[ index ], pos );
                             }
 
                             // 背面塗り潰し
                             int backHeight = hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
-                            int backOffset = ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top ) ? h01 : h02;
+                            int backOffset = ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top ) ? topOffset : botOffset;
                             g.FillRectangle( hTargetResource.phBackPanelBrushs[ index ], 0, backOffset, bitmap.Width, backHeight );
 
                             // 文字列の書き込み
@@ -158,7 +158,7 @@ namespace COM3D2.PresetLabeler.Managed
                             // 表示位置が Top 固定の場合
                             if ( hRuleElement.phDrawElements[ index ].flgStackSide == EDrawElementPosition.Top )
                             {
-                                h01 += hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
+                                topOffset += hRuleElement.phDrawElements[ index ].hBackPanel.nBackHeight;
                             }
                         }
                     }
