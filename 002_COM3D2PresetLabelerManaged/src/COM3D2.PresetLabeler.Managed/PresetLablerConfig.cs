@@ -188,7 +188,7 @@ namespace COM3D2.PresetLabeler.Managed
         // xml形式でファイルに書き出す
         protected void WriteXML( string path, Encoding enc )
         {
-            XmlSerializer pSerializer2 = new XmlSerializer( typeof( PresetLablerConfig ) );
+            XmlSerializer pSerializer = new XmlSerializer( typeof( PresetLablerConfig ) );
             System.IO.FileStream writer = new System.IO.FileStream( path, System.IO.FileMode.Create );
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Encoding = enc;
@@ -197,7 +197,7 @@ namespace COM3D2.PresetLabeler.Managed
             XmlWriter xw = XmlWriter.Create( writer, settings );
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add( "", "" );
-            pSerializer2.Serialize( xw, this, ns );
+            pSerializer.Serialize( xw, this, ns );
             xw.Close();
             writer.Close();
         }
