@@ -200,6 +200,7 @@ namespace COM3D2.PresetLabeler.Managed
 
             // 描画リソースを全て解放
             hGeneralDraws.ReleaseAll();
+            format.Dispose();
         }
 
         // Texture2D を Bitmap に変換する
