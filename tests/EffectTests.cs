@@ -135,6 +135,15 @@ namespace Tests
         }
 
         [Fact]
+        public void EyeGizmoToggleTakesTheFirstClickAfterComingBackToTheMaid()
+        {
+            StudioHost host = Open("click 効果", "frame", "click 頭部ロック", "frame", "click 独立", "click 左眼", "frame", "click ▶", "frame");
+            Run(host, "click ◀", "click 右眼", "frame", "frame");
+            Assert.True(Gizmo(host, "Bip01_Head_EyeR").Visible);
+            Assert.True(Gizmo(host, "Bip01_Head_EyeL").Visible);
+        }
+
+        [Fact]
         public void HeadLockCopyPasteAndResetKeepTheBlinkFlag()
         {
             StudioHost host = Open("click 効果", "frame", "click 頭部ロック", "frame", "click 同期", "frame", "click C 2", "frame", "click ▶", "frame", "click まばたき停止", "frame");
@@ -160,6 +169,9 @@ namespace Tests
             Assert.Equal(new Vector3(1f, 0.5f, 0.5f), alice.body0.trsEyeL.localScale);
             Run(host, "click R 4", "frame", "frame");
             Assert.Equal(Vector3.one, alice.body0.trsEyeL.localScale);
+            alice.body0.trsEyeL = null;
+            Run(host, "slider 1 0.5", "frame", "frame");
+            Assert.Equal(new Vector3(1f, 0.5f, 0.5f), alice.body0.trsEyeR.localScale);
         }
     }
 }

@@ -23,9 +23,12 @@ namespace Tests
         {
             ClearFaces();
             StudioHost host = Open("click 目設定", "frame", "slider 7 0.25", "frame", "click ファイル", "frame");
-            Run(host, "text 1 smile", "frame", "text 2 wink", "click 表情設定ファイル保存", "frame");
+            Run(host, "text 1 my_smile", "frame", "text 2 wink", "click 表情設定ファイル保存", "frame");
             string file = Directory.GetFiles(FaceDir).Single();
-            Assert.Matches(@"Face_smile_wink_\d{14}\.face\.png$", file);
+            Assert.Matches(@"Face_my＿smile_wink_\d{14}\.face\.png$", file);
+            FaceFileManager manager = new FaceFileManager();
+            manager.OpenFaceFileFolder();
+            Assert.Equal("wink", manager.hDicLoadFiles["my＿smile"].Single().pszName);
 
             byte[] data = File.ReadAllBytes(file);
             Texture2D thumbnail = new Texture2D(1, 1);

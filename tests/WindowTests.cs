@@ -61,6 +61,11 @@ namespace Tests
             config.Save(ConfigPath);
             Assert.Contains("Window \"StudioEx Face Manager Plugin\" (x:100, y:200", Run(host, "scene ScenePhotoMode", "frame"));
             Assert.DoesNotContain("Window", Run(host, "keys LeftShift F", "frame"));
+
+            Run(host, "scene SceneTitle");
+            File.WriteAllText(ConfigPath, "<broken");
+            Run(host, "scene ScenePhotoMode", "scene SceneTitle");
+            Assert.Equal("1510,20", (string)XElement.Load(ConfigPath).Element("PanelPosition"));
         }
 
         [Theory]

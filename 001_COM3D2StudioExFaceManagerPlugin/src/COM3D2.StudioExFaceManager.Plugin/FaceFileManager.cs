@@ -62,6 +62,8 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
             byte[] pnFaceThumbnailOriginalData = hThumbnailOriginalFace.EncodeToPNG();
             byte[] pnFaceThumbnailSmallData = hThumbnailSmallFace.EncodeToPNG();
+            UnityEngine.Object.Destroy(hThumbnailOriginalFace);
+            UnityEngine.Object.Destroy(hThumbnailSmallFace);
 
             PNGChunk[] phPNGHeaders = PNGConverter.Decode(pnFaceThumbnailOriginalData);
 
@@ -101,7 +103,7 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
         protected string GetMaidFaceFilePath(string namePrimary, string nameSecondary)
         {
-            string pszFileName = String.Format("Face_{0}_{1}_{2}.face.png", namePrimary, nameSecondary, DateTime.Now.ToString("yyyyMMddHHmmss"));
+            string pszFileName = String.Format("Face_{0}_{1}_{2}.face.png", namePrimary.Replace('_', '＿'), nameSecondary.Replace('_', '＿'), DateTime.Now.ToString("yyyyMMddHHmmss"));
             string pszFilePath = Path.Combine(GetMaidFaceFolderPath(), pszFileName);
 
             return pszFilePath;

@@ -90,8 +90,8 @@ namespace COM3D2.StudioExFaceManager.Plugin
             {
                 bool[] result = new bool[FaceManager.HeadLockGizmoNames.Length];
                 result[0] = flgShowHeadGizmo;
-                result[1] = flgShowEyeLGizmo;
-                result[2] = flgShowEyeRGizmo;
+                result[1] = flgShowEyeRGizmo;
+                result[2] = flgShowEyeLGizmo;
 
                 return result;
             }

@@ -453,9 +453,11 @@ namespace COM3D2.StudioExFaceManager.Plugin
                 try
                 {   // 設定条件ファイルの読み込み
                     XmlSerializer     serializer = new XmlSerializer(typeof(StudioExFaceManagerConfig));
-                    FileStream        filestream = new FileStream(path, FileMode.Open);
-                    config = (StudioExFaceManagerConfig)(serializer.Deserialize(filestream));
-                    filestream.Close();
+                    using (FileStream filestream = new FileStream(path, FileMode.Open))
+                    {
+                        config = (StudioExFaceManagerConfig)(serializer.Deserialize(filestream));
+                        filestream.Close();
+                    }
                 }
                 catch(Exception e)
                 {
@@ -485,24 +487,26 @@ namespace COM3D2.StudioExFaceManager.Plugin
         protected void WriteXML(string path, System.Text.Encoding enc)
         {
             XmlSerializer     serializer = new XmlSerializer(typeof(StudioExFaceManagerConfig));
-            FileStream        filestream = new FileStream(path, FileMode.Create);
-            //書き込むファイルを開く
-            System.Xml.XmlWriterSettings settings = new System.Xml.XmlWriterSettings();
-            settings.Encoding     = enc;
-            settings.Indent       = true;
-            settings.OmitXmlDeclaration = false; // XML宣言を書き込む
-            System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(filestream, settings);
+            using (FileStream filestream = new FileStream(path, FileMode.Create))
+            {
+                //書き込むファイルを開く
+                System.Xml.XmlWriterSettings settings = new System.Xml.XmlWriterSettings();
+                settings.Encoding     = enc;
+                settings.Indent       = true;
+                settings.OmitXmlDeclaration = false; // XML宣言を書き込む
+                System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(filestream, settings);
 
-            // 名前空間を空にする
-            System.Xml.Serialization.XmlSerializerNamespaces namespace_ =
-             new System.Xml.Serialization.XmlSerializerNamespaces(); 
-            namespace_.Add(string.Empty, string.Empty); 
+                // 名前空間を空にする
+                System.Xml.Serialization.XmlSerializerNamespaces namespace_ =
+                 new System.Xml.Serialization.XmlSerializerNamespaces(); 
+                namespace_.Add(string.Empty, string.Empty); 
 
-            //シリアル化し、XMLファイルに保存する
-            serializer.Serialize(xmlWriter, this, namespace_);
-            //ファイルを閉じる
-            xmlWriter.Close();
-            filestream.Close();
+                //シリアル化し、XMLファイルに保存する
+                serializer.Serialize(xmlWriter, this, namespace_);
+                //ファイルを閉じる
+                xmlWriter.Close();
+                filestream.Close();
+            }
         }
     }
 

@@ -361,12 +361,12 @@ namespace COM3D2.StudioExFaceManager.Plugin
 
                 //目のスケール
                 float dScaleYZ = 1.0f;
-                if (elem.hMaid.body0.trsEyeL != null)
+                if (elem.hMaid.body0.trsEyeR != null)
                 {
                     dScaleYZ = hState.dScaleEyeR;
                     elem.hMaid.body0.trsEyeR.localScale = new Vector3(1.0f, dScaleYZ, dScaleYZ);
                 }
-                if (elem.hMaid.body0.trsEyeR != null)
+                if (elem.hMaid.body0.trsEyeL != null)
                 {
                     dScaleYZ = (hState.flgSyncEyeScale == true) ? hState.dScaleEyeR : hState.dScaleEyeL;
                     elem.hMaid.body0.trsEyeL.localScale = new Vector3(1.0f, dScaleYZ, dScaleYZ);
